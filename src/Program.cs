@@ -40,7 +40,7 @@ namespace bluething
                 {
                     if (input.ToLower().Contains("-lv") || input.ToLower().Contains("--lastversion"))
                     {
-                        WebRequest requestObjGet = WebRequest.Create("https://raw.githubusercontent.com/dallaria/bluecmd/main/information/latest%20version.txt");
+                        WebRequest requestObjGet = WebRequest.Create(Environment.GetEnvironmentVariable("LASTVERSION_URL") ?? "https://raw.githubusercontent.com/dallaria/bluecmd/main/information/latest%20version.txt");
                         WebResponse response = requestObjGet.GetResponse();
                         using (response)
                         {
@@ -48,10 +48,7 @@ namespace bluething
                             {
                                 using (StreamReader sr = new StreamReader(stream))
                                 {
-                                    String responseFromServer = sr.ReadToEnd();
-                                    // The fetched text is compared exactly with the local version,
-                                    // so a trailing newline in the response reports an update even
-                                    // when the numbers match.
+                                    String responseFromServer = sr.ReadToEnd().Trim();
                                     Console.WriteLine(responseFromServer.ToString() + (responseFromServer == version ? "(Up to date)" : "(Update to the latest version, current : " + version + " )"));
                                 }
                             }

@@ -1,6 +1,6 @@
 #!/bin/bash
 # Builds Program, then runs it under Mono as a user would: commands typed on its standard input,
-# what it prints read back. The files for dl are served from the test's own folder.
+# what it prints read back. Files for getinfo -lv and dl are served from the test's own folder.
 set -o pipefail
 cd "$(dirname "$0")/.." && dotnet build -nologo -v q || exit 1
 exe=$PWD/bin/Debug/net48/Program.exe
@@ -14,7 +14,7 @@ for i in $(seq 50); do
 done
 url="http://127.0.0.1:$port/information/latest%20version.txt"
 passed=0 failed=0
-run() { (cd "$work" && MONO_IOMAP=all timeout 30 mono "$exe"); }
+run() { (cd "$work" && MONO_IOMAP=all LASTVERSION_URL=$url timeout 30 mono "$exe"); }
 result() { # name, then the test's condition
   if eval "$2"; then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAIL: $1"; fi
 }
@@ -32,6 +32,9 @@ check "console -v, --version, no flag" 'console -v\nCONSOLE --version\nconsole\n
 check "clear and cls" 'clear\ncls\n' "$p$p$p"
 check "getinfo help" 'getinfo\n' "$p-lv --lastversion : Get BlueCMD last version number\n$p"
 printf '1.1\n' >"$work/information/latest version.txt"
+check "getinfo -lv up to date" 'getinfo -lv\n' "${p}1.1(Up to date)\n$p"
+printf '2.0\n' >"$work/information/latest version.txt"
+check "getinfo --lastversion outdated" 'getinfo --lastversion\n' "${p}2.0(Update to the latest version, current : 1.1 )\n$p"
 printf 'write hello\nwrite\ndl %s got.txt\nwrite done\n' "$url" >"$work/scripts/test.bscript"
 check "script writes and downloads" 'script\ntest\n' "${p}Script name (without .bscript) > hello\n\ndone\n$p"
 result "script download" 'cmp -s "$work/got.txt" "$work/information/latest version.txt"'
