@@ -41,7 +41,9 @@ namespace bluething
                     if (input.ToLower().Contains("-lv") || input.ToLower().Contains("--lastversion"))
                     {
                         WebRequest requestObjGet = WebRequest.Create(Environment.GetEnvironmentVariable("LASTVERSION_URL") ?? "https://raw.githubusercontent.com/dallaria/bluecmd/main/information/latest%20version.txt");
-                        WebResponse response = requestObjGet.GetResponse();
+                        WebResponse response;
+                        try { response = requestObjGet.GetResponse(); }
+                        catch (WebException e) { Console.WriteLine("Error : " + e.Message); continue; }
                         using (response)
                         {
                             using (Stream stream = response.GetResponseStream())
@@ -63,16 +65,20 @@ namespace bluething
                 {
                     Console.Write("Script name (without .bscript) > ");
                     // Each line of the chosen file is read lazily and acted on in order, so a
-                    // download finishes before the next line runs; a missing file throws out of
+                    // download finishes before the next line runs; a missing file is reported before
                     // the loop.
-                    foreach (string line in System.IO.File.ReadLines(@".\scripts\" + Console.ReadLine() + @".bscript"))
+                    string path = @".\scripts\" + Console.ReadLine() + @".bscript";
+                    if (!System.IO.File.Exists(path)) { Console.WriteLine("Error : Script does not exist"); continue; }
+                    foreach (string line in System.IO.File.ReadLines(path))
                     {
                         if (line.StartsWith("dl"))
                         {
+                            if (line.Split(' ').Length < 3) { Console.WriteLine("Error : dl needs a URL and a file"); continue; }
                             string location = line.Split(' ')[1];
                             using (WebClient client = new WebClient())
                             {
-                                client.DownloadFile(location, line.Split(' ')[2]);
+                                try { client.DownloadFile(location, line.Split(' ')[2]); }
+                                catch (WebException e) { Console.WriteLine("Error : " + e.Message); }
                             }
                         }
                         else if (line.StartsWith("write"))

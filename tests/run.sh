@@ -24,6 +24,7 @@ check() { # name, typed input, what is printed after the banner; the program mus
 }
 banner="PelvaNo's custom CMD\nDev build (special access : on )\n\n"
 p='BlueCMD > '
+notfound="Error : The remote server returned an error: (404) File not found."
 error="Error : Command does not exist (or isn't accessible in current circumstances)"
 
 check "start shows the banner and ends with the input" '' "$p"
@@ -35,9 +36,12 @@ printf '1.1\n' >"$work/information/latest version.txt"
 check "getinfo -lv up to date" 'getinfo -lv\n' "${p}1.1(Up to date)\n$p"
 printf '2.0\n' >"$work/information/latest version.txt"
 check "getinfo --lastversion outdated" 'getinfo --lastversion\n' "${p}2.0(Update to the latest version, current : 1.1 )\n$p"
-printf 'write hello\nwrite\ndl %s got.txt\nwrite done\n' "$url" >"$work/scripts/test.bscript"
-check "script writes and downloads" 'script\ntest\n' "${p}Script name (without .bscript) > hello\n\ndone\n$p"
+printf 'write hello\nwrite\ndl %s got.txt\ndl %s0 lost.txt\nwrite done\n' "$url" "$url" >"$work/scripts/test.bscript"
+check "script writes and downloads, a failed download goes on" 'script\ntest\n' "${p}Script name (without .bscript) > hello\n\n$notfound\ndone\n$p"
 result "script download" 'cmp -s "$work/got.txt" "$work/information/latest version.txt"'
+check "script that does not exist" 'script\nnone\n' "${p}Script name (without .bscript) > Error : Script does not exist\n$p"
+rm "$work/information/latest version.txt"
+check "getinfo -lv when the host fails" 'getinfo -lv\n' "$p$notfound\n$p"
 
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
