@@ -51,6 +51,9 @@ namespace bluething
                                 using (StreamReader sr = new StreamReader(stream))
                                 {
                                     String responseFromServer = sr.ReadToEnd().Trim();
+                                    // The fetched text is compared exactly with the local version,
+                                    // once trimmed, so a trailing newline in the response is still up to date
+                                    // when the numbers match.
                                     Console.WriteLine(responseFromServer.ToString() + (responseFromServer == version ? "(Up to date)" : "(Update to the latest version, current : " + version + " )"));
                                 }
                             }
