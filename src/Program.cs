@@ -15,8 +15,8 @@ namespace bluething
             Console.Clear();
             Console.WriteLine("PelvaNo's custom CMD");
             Console.WriteLine("Dev build (special access : " + (DevMode ? "on )\n" : "off )\n"));
-            bool stop = true;
-            while(stop)
+            bool running = true;
+            while(running)
             {
                 Console.Write("BlueCMD > ");
                 string input = Console.ReadLine();
